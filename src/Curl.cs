@@ -1,0 +1,218 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace Common
+{
+	/// <summary>
+	/// Curl's path is read once from PubliConfig in the static constructor. Later changes to the
+	/// configured path are ignored unless newCurlPath is passed.
+	/// </summary>
+	public static class Curl
+	{
+		private static string curlPath;
+
+		// Common.Curl
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void DownFile(string Url, string FilePath, bool Gzip = false)
+		{
+			Process process = new Process();
+			process.StartInfo.FileName = Curl.curlPath;
+			process.StartInfo.Arguments = string.Format(" --connect-timeout 300 {0} -o\"{1}\" {2}", Gzip ? "--compressed" : "", FilePath, QuoteArgument(Url));
+			process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+			process.Start();
+			process.WaitForExit();
+		}
+
+		// Common.Curl
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static bool DownFile(string Url, string FilePath, long[] Range, int _av, double _p, int _type, string newCurlPath = "")
+		{
+			string referer = "http://www.libvio.me/";
+			if (Url.Contains("bilivideo.com")) referer = "http://www.bilibili.com/";
+			// The limit is in KB/s, made by dividing maxSpeed among the threads. For example
+			// maxSpeed 1000 with 4 threads in speed mode gives 1000*1024/5 = 204800. The same
+			// number is also passed as the connect and speed timeouts.
+			int num = 999999;
+			if (PubliConfig.speedMode)
+			{
+				num = (int)((double)(PubliConfig.maxSpeed * 1024f) / (double)(PubliConfig.MaxDownThreadNum + 1));
+			}
+			else
+			{
+				num = (int)((double)(PubliConfig.maxSpeed * 1024f) / (double)(PubliConfig.MaxDownThreadNum * PubliConfig.NowTask + 1));
+			}
+			int num2 = 0;
+			// The overall wait is DLength*30 seconds. DLength 2 gives 60000 ms.
+			int num3 = (int)PubliConfig.DLength * 30 * 1000;
+			LogMsg(string.Format("Start downloading, {0} seconds left to consider it a failure", num3 / 1000), _av, _p, _type);
+			// Allows up to 101 counted attempts, numbered 0 through 100.
+			while (num2 <= 100)
+			{
+				try
+				{
+					FileInfo fileInfo = new FileInfo(FilePath);
+					// Range is inclusive, so a complete file holds end-start+1 bytes. For example
+					// 0-999 means 1000 bytes.
+					if (fileInfo.Exists && fileInfo.Length - 1 == Range[1] - Range[0])
+					{
+						LogMsg("File already exists,", _av, _p, _type);
+						return true;
+					}
+					Process process = new Process();
+					process.StartInfo.FileName = File.Exists(newCurlPath) ? newCurlPath : Curl.curlPath;
+					process.StartInfo.Arguments = string.Format(" --max-file-time 28800 --connect-timeout {0} --speed-time {0} --limit-rate {0}K --speed-limit 5 -e {1} -f --retry 5 -o \"{2}\" -r {3}-{4} --url {5}", new object[]
+					{
+						num,
+						referer,
+						FilePath,
+						Range[0],
+						Range[1],
+						QuoteArgument(Url)
+					});
+					process.StartInfo.CreateNoWindow = false;
+					process.StartInfo.UseShellExecute = true;
+					process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+					process.Start();
+					LogMsg(string.Format("Command:curl.exe {0}", process.StartInfo.Arguments), _av, _p, _type);
+					// A timeout counts as one attempt, but the size check below still runs on
+					// whatever was written.
+					if (!process.WaitForExit(num3))
+					{
+						LogMsg(string.Format("Attempt {0}: Chunk download timeout", num2 + 1), _av, _p, _type);
+						process.Close();
+						num2++;
+					}
+					try
+					{
+						// The process is killed regardless, so no curl instance outlives this
+						// attempt.
+						process.Kill();
+					}
+					catch
+					{
+					}
+					fileInfo = new FileInfo(FilePath);
+					if (fileInfo.Length - 1 != Range[1] - Range[0])
+					{
+						// Falls back to a direct HTTP range request before counting another
+						// attempt.
+						Curl.DownloadRange(Url, Range, FilePath, num3, _av, _p, _type);
+						fileInfo = new FileInfo(FilePath);
+						if (fileInfo.Length - 1 != Range[1] - Range[0])
+						{
+							// After three failed attempts, and only with ForcedEnabled, a file in
+							// the same folder whose name starts with "_av_p_type" and whose length
+							// is end-start replaces this chunk.
+							if (num2 >= 3 && PubliConfig.ForcedEnabled)
+							{
+								foreach (FileInfo fileInfo2 in new FileInfo(FilePath).Directory.GetFiles())
+								{
+									if (fileInfo2.Name.StartsWith(string.Format("{0}_{1}_{2}", _av, _p, _type)) && fileInfo2.Length == Range[1] - Range[0])
+									{
+										try
+										{
+											fileInfo.Delete();
+											fileInfo2.CopyTo(FilePath);
+										}
+										catch
+										{
+											throw new Exception("通过其它视频资源进行替换失败，无法打开文件");
+										}
+									}
+								}
+							}
+							LogMsg(string.Format("The second attempt {0}: chunk download is null, begin a new attempt ", num2 + 1), _av, _p, _type);
+							num2++;
+						}
+						else
+						{
+							return true;
+						}
+					}
+					else
+					{
+						return true;
+					}
+				}
+				catch (Exception ex2)
+				{
+					LogMsg(string.Format("The attempt was {0} : Error {1} ", ex2.ToString(), num2 + 1), _av, _p, _type);
+					num2++;
+				}
+			}
+			LogMsg(string.Format("The chunk download has been repeated over and over, and {0} failed ", FilePath), _av, _p, _type);
+			return false;
+		}
+
+		// Common.Curl
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void DownloadRange(string Url, long[] Range, string FilePath, int Timeout, int _av, double _p, int _type)
+		{
+			try
+			{
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Url);
+				httpWebRequest.Method = "Get";
+				httpWebRequest.Referer = "http://www.libvio.me/";
+				httpWebRequest.Accept = "application/json, text/plain, */*";
+				httpWebRequest.ReadWriteTimeout = Timeout;
+				httpWebRequest.Headers.Set("Accept-Encoding", "*");
+				httpWebRequest.UserAgent = " Mozilla/5.0 (iPhone ; CPU iPhone OS 9_1 like Mac OS X)   AppleWebKit/601.1.46 (KHTML, like Gecko) Version/9.0 Mobile/13B143 Safari/601.1 ";
+				httpWebRequest.CookieContainer = new CookieContainer();
+				// Sets an inclusive byte range header that matches the curl "-r start-end"
+				// request.
+				httpWebRequest.AddRange(Range[0], Range[1]);
+				using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+				{
+					using (Stream responseStream = httpWebResponse.GetResponseStream())
+					{
+						int num = 1024;
+						byte[] array = new byte[num];
+						int num2 = responseStream.Read(array, 0, num);
+						// FileMode.Create truncates any partial data left by curl before writing.
+						using (FileStream fileStream = new FileStream(FilePath, FileMode.Create))
+						{
+							while (num2 > 0)
+							{
+								fileStream.Write(array, 0, num2);
+								num2 = responseStream.Read(array, 0, num);
+							}
+						}
+					}
+					httpWebRequest.Abort();
+				}
+			}
+			catch (Exception ex)
+			{
+				Curl.LogMsg(string.Format("Securing the new attempt {0} ", ex.ToString()), _av, _p, _type);
+			}
+		}
+
+		// Common.Curl
+		private static string QuoteArgument(string value)
+		{
+			// Wraps the URL in double quotes for the command line. Embedded quotes become %22, so
+			// the URL cannot end the argument early. Null becomes "".
+			return "\"" + (value ?? "").Replace("\"", "%22") + "\"";
+		}
+
+		// Common.Curl
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void LogMsg(string Msg, int _av, double _p, int _type)
+		{
+			NewC.SetLog(_av, _p, _type, Msg);
+		}
+
+		// Common.Curl
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static Curl()
+		{
+			Curl.curlPath = PubliConfig.CurlPath;
+		}
+	}
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.CodeDom.Compiler;
+using System.Runtime.CompilerServices;
+
+namespace Common
+{
+	public static class Dump
+	{
+		/// <summary>
+		/// Shared, process-wide state with no locking.
+		/// </summary>
+		public static List<object> batchList;
+
+		public static string batchTitle;
+
+		// Common.Dump
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static Dump()
+		{
+			// Starts as an empty list and an empty title, never null.
+			Dump.batchList = new List<object>();
+			Dump.batchTitle = "";
+		}
+	}
+}
