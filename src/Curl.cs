@@ -66,7 +66,7 @@ namespace Common
 					}
 					Process process = new Process();
 					process.StartInfo.FileName = File.Exists(newCurlPath) ? newCurlPath : Curl.curlPath;
-					process.StartInfo.Arguments = string.Format(" --max-file-time 28800 --connect-timeout {0} --speed-time {0} --limit-rate {0}K --speed-limit 5 -e {1} -f --retry 5 -o \"{2}\" -r {3}-{4} --url {5}", new object[]
+					process.StartInfo.Arguments = string.Format(" --max-time 28800 --connect-timeout {0} --speed-time {0} --limit-rate {0}K --speed-limit 5 -e {1} -f --retry 5 -o \"{2}\" -r {3}-{4} --url {5}", new object[]
 					{
 						num,
 						referer,
@@ -85,7 +85,6 @@ namespace Common
 					if (!process.WaitForExit(num3))
 					{
 						LogMsg(string.Format("Attempt {0}: Chunk download timeout", num2 + 1), _av, _p, _type);
-						process.Close();
 						num2++;
 					}
 					try
@@ -97,6 +96,7 @@ namespace Common
 					catch
 					{
 					}
+					process.Close();
 					fileInfo = new FileInfo(FilePath);
 					if (fileInfo.Length - 1 != Range[1] - Range[0])
 					{
@@ -108,12 +108,12 @@ namespace Common
 						{
 							// After three failed attempts, and only with ForcedEnabled, a file in
 							// the same folder whose name starts with "_av_p_type" and whose length
-							// is end-start replaces this chunk.
+							// is end-start+1 replaces this chunk.
 							if (num2 >= 3 && PubliConfig.ForcedEnabled)
 							{
 								foreach (FileInfo fileInfo2 in new FileInfo(FilePath).Directory.GetFiles())
 								{
-									if (fileInfo2.Name.StartsWith(string.Format("{0}_{1}_{2}", _av, _p, _type)) && fileInfo2.Length == Range[1] - Range[0])
+									if (fileInfo2.Name.StartsWith(string.Format("{0}_{1}_{2}", _av, _p, _type)) && fileInfo2.Length - 1 == Range[1] - Range[0])
 									{
 										try
 										{
