@@ -15,7 +15,7 @@ namespace Common
 		{
 			// ffmpeg runs from a randomly named copy. This lets CloseProcess kill only this
 			// instance by its process name.
-			string text = PubliConfig.TempDir + "\\" + new Random().NextDouble().ToString() + ".exe";
+			string text = "";
 			bool result;
 			try
 			{
@@ -31,7 +31,8 @@ namespace Common
 				// again, each time with 600 ms more to wait.
 				while (true)
 				{
-					tempFileObj = PubliConfig.TempDir + "\\" + new Random().NextDouble().ToString();
+					text = Path.Combine(PubliConfig.TempDir, new Random().NextDouble().ToString() + ".exe");
+					tempFileObj = Path.Combine(PubliConfig.TempDir, new Random().NextDouble().ToString());
 					if (!new FileInfo(tempFileObj).Directory.Exists)
 					{
 						Directory.CreateDirectory(new FileInfo(tempFileObj).DirectoryName);
@@ -98,7 +99,7 @@ namespace Common
 				while (true)
 				{
 					process = new Process();
-					text = PubliConfig.TempDir + "\\concat" + new Random().NextDouble().ToString() + ".exe";
+					text = Path.Combine(PubliConfig.TempDir, "concat" + new Random().NextDouble().ToString() + ".exe");
 					File.Copy(PubliConfig.FFMPEGFilePath, text);
 					Thread.Sleep(1000);
 					process.StartInfo.FileName = text;

@@ -68,7 +68,7 @@ namespace Common
 				// On first run the directory is created and seeded with the built-in table as
 				// langs.json. That file is not read until the next process start.
 				directoryInfo.Create();
-				File.WriteAllText(PubliConfig.LanguageDir + "\\" + "langs.json", JsonToDictionary.ObjectToJSON(languages["zh-cn"]), Encoding.UTF8);
+				File.WriteAllText(Path.Combine(PubliConfig.LanguageDir, "langs.json"), JsonToDictionary.ObjectToJSON(languages["zh-cn"]), Encoding.UTF8);
 			}
 			else
 			{
