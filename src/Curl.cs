@@ -98,13 +98,13 @@ namespace Common
 					}
 					process.Close();
 					fileInfo = new FileInfo(FilePath);
-					if (fileInfo.Length - 1 != Range[1] - Range[0])
+					if (!fileInfo.Exists || fileInfo.Length - 1 != Range[1] - Range[0])
 					{
 						// Falls back to a direct HTTP range request before counting another
-						// attempt.
+						// attempt, also when curl left no file.
 						Curl.DownloadRange(Url, Range, FilePath, num3, _av, _p, _type);
 						fileInfo = new FileInfo(FilePath);
-						if (fileInfo.Length - 1 != Range[1] - Range[0])
+						if (!fileInfo.Exists || fileInfo.Length - 1 != Range[1] - Range[0])
 						{
 							// After three failed attempts, and only with ForcedEnabled, a file in
 							// the same folder whose name starts with "_av_p_type" and whose length
