@@ -16,6 +16,7 @@ namespace Common
 			// ffmpeg runs from a randomly named copy. This lets CloseProcess kill only this
 			// instance by its process name.
 			string text = "";
+			string tempFileObj = "";
 			bool result;
 			try
 			{
@@ -24,7 +25,6 @@ namespace Common
 				if (FileLength > 214572800L) num = 300000;
 				else if (FileLength > 114572800L) num = 150000;
 				else num = 100000;
-				string tempFileObj;
 				Process process;
 				bool flag;
 				// There is no retry limit. A run that keeps timing out is killed and started
@@ -57,9 +57,19 @@ namespace Common
 					num += 600;
 					// The process name is the copy's file name without ".exe".
 					Cffmpeg.CloseProcess(text.Replace(".exe", ""));
+					// The killed run's copy and list are removed before the next pass.
+					try
+					{
+						File.Delete(text);
+						File.Delete(tempFileObj);
+					}
+					catch
+					{
+					}
 				}
+				// A non-zero exit code means ffmpeg wrote no merged file.
+				flag = process.ExitCode == 0;
 				process.Close();
-				flag = true;
 				result = flag;
 			}
 			catch
@@ -68,13 +78,14 @@ namespace Common
 			}
 			finally
 			{
-				// The ffmpeg copy is removed whether or not the merge succeeded.
+				// The ffmpeg copy and the concat list are removed whether or not the merge succeeded.
 				try
 				{
 					if (File.Exists(text))
 					{
 						File.Delete(text);
 					}
+					File.Delete(tempFileObj);
 				}
 				catch
 				{
@@ -92,10 +103,10 @@ namespace Common
 			if (Mp4FileLength > 214572800L) num = 300000;
 			else if (Mp4FileLength > 114572800L) num = 150000;
 			else num = 100000;
+			string text = "";
 			try
 			{
 				Process process;
-				string text;
 				while (true)
 				{
 					process = new Process();
@@ -116,7 +127,16 @@ namespace Common
 					}
 					num += 600;
 					Cffmpeg.CloseProcess(text.Replace(".exe", ""));
+					try
+					{
+						File.Delete(text);
+					}
+					catch
+					{
+					}
 				}
+				// A non-zero exit code means ffmpeg wrote no audio.
+				bool result = process.ExitCode == 0;
 				process.Close();
 				try
 				{
@@ -125,10 +145,17 @@ namespace Common
 				catch
 				{
 				}
-				return true;
+				return result;
 			}
 			catch
 			{
+				try
+				{
+					File.Delete(text);
+				}
+				catch
+				{
+				}
 				return false;
 			}
 		}

@@ -44,11 +44,21 @@ namespace Common.Tests
 			string second = MakeClip(dir, "b.mp4", 1.5);
 			string list = string.Format("file '{0}'\nfile '{1}'\n", first, second);
 			string merged = Path.Combine(dir, "merged.mp4");
-			PubliConfig.TempDir = Directory.CreateDirectory(Path.Combine(dir, "temp")).FullName;
+			PubliConfig.TempDir = Path.Combine(dir, "temp");
 			Assert.True(Cffmpeg.Merge(list, merged, new FileInfo(first).Length + new FileInfo(second).Length));
 			Assert.Equal(Duration(first) + Duration(second), Duration(merged), 0.1);
-			// The concat list is written inside TempDir, not beside it.
-			Assert.Contains(Directory.GetFiles(PubliConfig.TempDir), file => File.ReadAllText(file) == list);
+			// Merge creates TempDir for the concat list it writes there.
+			Assert.True(Directory.Exists(PubliConfig.TempDir));
+		}
+
+		[Fact]
+		public void FailedFfmpegRunReturnsFalse()
+		{
+			string dir = Directory.CreateTempSubdirectory("fail").FullName;
+			string clip = Path.Combine(dir, "a.mp4");
+			File.WriteAllText(clip, "not media");
+			Assert.False(Cffmpeg.Merge(string.Format("file '{0}'\n", Path.Combine(dir, "missing.mp4")), Path.Combine(dir, "merged.mp4"), 10));
+			Assert.False(Cffmpeg.GetAudio(clip, Path.Combine(dir, "a.wav"), 10));
 		}
 
 		[Fact]
