@@ -138,17 +138,15 @@ namespace Common
 				// A non-zero exit code means ffmpeg wrote no audio.
 				bool result = process.ExitCode == 0;
 				process.Close();
-				try
-				{
-					File.Delete(text);
-				}
-				catch
-				{
-				}
 				return result;
 			}
 			catch
 			{
+				return false;
+			}
+			finally
+			{
+				// As in Merge, the ffmpeg copy is removed whether or not the extraction succeeded.
 				try
 				{
 					File.Delete(text);
@@ -156,7 +154,6 @@ namespace Common
 				catch
 				{
 				}
-				return false;
 			}
 		}
 
