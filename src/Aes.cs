@@ -21,10 +21,10 @@ namespace Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string Encrypt_AES(string input)
 		{
-			byte[] bytes = Encoding.UTF8.GetBytes(input);
-			byte[] bytes2 = Encoding.UTF8.GetBytes(salt);
+			byte[] inputBytes = Encoding.UTF8.GetBytes(input);
+			byte[] saltBytes = Encoding.UTF8.GetBytes(salt);
 			AesManaged aesManaged = new AesManaged();
-			Rfc2898DeriveBytes rfc2898DeriveBytes = new Rfc2898DeriveBytes(password, bytes2);
+			Rfc2898DeriveBytes rfc2898DeriveBytes = new Rfc2898DeriveBytes(password, saltBytes);
 			// Uses the largest legal sizes from the first entry. For AesManaged that is a 128-bit
 			// block and a 256-bit key.
 			aesManaged.BlockSize = aesManaged.LegalBlockSizes[0].MaxSize;
@@ -36,10 +36,9 @@ namespace Common
 			ICryptoTransform transform = aesManaged.CreateEncryptor();
 			MemoryStream memoryStream = new MemoryStream();
 			CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
-			cryptoStream.Write(bytes, 0, bytes.Length);
+			cryptoStream.Write(inputBytes, 0, inputBytes.Length);
 			cryptoStream.Close();
-			string result = Convert.ToBase64String(memoryStream.ToArray());
-			return result;
+			return Convert.ToBase64String(memoryStream.ToArray());
 		}
 
 		// Common.Aes
@@ -52,10 +51,10 @@ namespace Common
 				return "";
 			}
 			// Input that is not valid Base64 throws here and is not caught.
-			byte[] cipherString = Convert.FromBase64String(input);
-			byte[] bytes = Encoding.UTF8.GetBytes(salt);
+			byte[] cipherBytes = Convert.FromBase64String(input);
+			byte[] saltBytes = Encoding.UTF8.GetBytes(salt);
 			AesManaged aesManaged = new AesManaged();
-			Rfc2898DeriveBytes rfc2898DeriveBytes = new Rfc2898DeriveBytes(password, bytes);
+			Rfc2898DeriveBytes rfc2898DeriveBytes = new Rfc2898DeriveBytes(password, saltBytes);
 			aesManaged.BlockSize = aesManaged.LegalBlockSizes[0].MaxSize;
 			aesManaged.KeySize = aesManaged.LegalKeySizes[0].MaxSize;
 			aesManaged.Key = rfc2898DeriveBytes.GetBytes(aesManaged.KeySize / 8);
@@ -63,11 +62,10 @@ namespace Common
 			ICryptoTransform transform = aesManaged.CreateDecryptor();
 			MemoryStream memoryStream = new MemoryStream();
 			CryptoStream cryptoStream = new CryptoStream(memoryStream, transform, CryptoStreamMode.Write);
-			cryptoStream.Write(cipherString, 0, cipherString.Length);
+			cryptoStream.Write(cipherBytes, 0, cipherBytes.Length);
 			cryptoStream.Close();
-			byte[] array = memoryStream.ToArray();
-			string text = Encoding.UTF8.GetString(array, 0, array.Length);
-			return text;
+			byte[] plainBytes = memoryStream.ToArray();
+			return Encoding.UTF8.GetString(plainBytes, 0, plainBytes.Length);
 		}
 
 		// Common.Aes
