@@ -15,62 +15,60 @@ namespace Common
 		{
 			// ffmpeg runs from a randomly named copy. This lets CloseProcess kill only this
 			// instance by its process name.
-			string text = "";
-			string tempFileObj = "";
+			string ffmpegCopyPath = "";
+			string concatListPath = "";
 			bool result;
 			try
 			{
 				// The wait limit in milliseconds grows with the input size: 100 s, 150 s or 300 s.
-				int num = 60000;
-				if (FileLength > 214572800L) num = 300000;
-				else if (FileLength > 114572800L) num = 150000;
-				else num = 100000;
+				int timeout;
+				if (FileLength > 214572800L) timeout = 300000;
+				else if (FileLength > 114572800L) timeout = 150000;
+				else timeout = 100000;
 				Process process;
-				bool flag;
 				// There is no retry limit. A run that keeps timing out is killed and started
 				// again, each time with 600 ms more to wait.
 				while (true)
 				{
-					text = Path.Combine(PubliConfig.TempDir, new Random().NextDouble().ToString() + ".exe");
-					tempFileObj = Path.Combine(PubliConfig.TempDir, new Random().NextDouble().ToString());
-					if (!new FileInfo(tempFileObj).Directory.Exists)
+					ffmpegCopyPath = Path.Combine(PubliConfig.TempDir, new Random().NextDouble().ToString() + ".exe");
+					concatListPath = Path.Combine(PubliConfig.TempDir, new Random().NextDouble().ToString());
+					if (!new FileInfo(concatListPath).Directory.Exists)
 					{
-						Directory.CreateDirectory(new FileInfo(tempFileObj).DirectoryName);
+						Directory.CreateDirectory(new FileInfo(concatListPath).DirectoryName);
 					}
-					File.WriteAllText(tempFileObj, Files);
+					File.WriteAllText(concatListPath, Files);
 					process = new Process();
-					File.Copy(PubliConfig.FFMPEGFilePath, text);
+					File.Copy(PubliConfig.FFMPEGFilePath, ffmpegCopyPath);
 					Thread.Sleep(1000);
-					process.StartInfo.FileName = text;
+					process.StartInfo.FileName = ffmpegCopyPath;
 					process.StartInfo.ErrorDialog = false;
-					// The concat demuxer reads the list written to tempFileObj. "-safe 0" allows
+					// The concat demuxer reads the list written to concatListPath. "-safe 0" allows
 					// absolute paths in that list.
-					process.StartInfo.Arguments = string.Format(" -f concat -safe 0 -y -i \"{0}\" -v quiet -c copy -strict experimental -f mp4 -copy_unknown -y \"{1}\"", tempFileObj, ToFilesPath);
+					process.StartInfo.Arguments = string.Format(" -f concat -safe 0 -y -i \"{0}\" -v quiet -c copy -strict experimental -f mp4 -copy_unknown -y \"{1}\"", concatListPath, ToFilesPath);
 					process.StartInfo.UseShellExecute = true;
 					process.StartInfo.CreateNoWindow = false;
 					process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 					process.Start();
-					if (process.WaitForExit(num))
+					if (process.WaitForExit(timeout))
 					{
 						break;
 					}
-					num += 600;
+					timeout += 600;
 					// The process name is the copy's file name without ".exe".
-					Cffmpeg.CloseProcess(text.Replace(".exe", ""));
+					Cffmpeg.CloseProcess(ffmpegCopyPath.Replace(".exe", ""));
 					// The killed run's copy and list are removed before the next pass.
 					try
 					{
-						File.Delete(text);
-						File.Delete(tempFileObj);
+						File.Delete(ffmpegCopyPath);
+						File.Delete(concatListPath);
 					}
 					catch
 					{
 					}
 				}
 				// A non-zero exit code means ffmpeg wrote no merged file.
-				flag = process.ExitCode == 0;
+				result = process.ExitCode == 0;
 				process.Close();
-				result = flag;
 			}
 			catch
 			{
@@ -81,11 +79,11 @@ namespace Common
 				// The ffmpeg copy and the concat list are removed whether or not the merge succeeded.
 				try
 				{
-					if (File.Exists(text))
+					if (File.Exists(ffmpegCopyPath))
 					{
-						File.Delete(text);
+						File.Delete(ffmpegCopyPath);
 					}
-					File.Delete(tempFileObj);
+					File.Delete(concatListPath);
 				}
 				catch
 				{
@@ -98,22 +96,22 @@ namespace Common
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool GetAudio(string FilesPath, string ToFilesPath, long Mp4FileLength)
 		{
-			int num = 0;
+			int timeout;
 			// Uses the same size-to-timeout tiers as Merge.
-			if (Mp4FileLength > 214572800L) num = 300000;
-			else if (Mp4FileLength > 114572800L) num = 150000;
-			else num = 100000;
-			string text = "";
+			if (Mp4FileLength > 214572800L) timeout = 300000;
+			else if (Mp4FileLength > 114572800L) timeout = 150000;
+			else timeout = 100000;
+			string ffmpegCopyPath = "";
 			try
 			{
 				Process process;
 				while (true)
 				{
 					process = new Process();
-					text = Path.Combine(PubliConfig.TempDir, "concat" + new Random().NextDouble().ToString() + ".exe");
-					File.Copy(PubliConfig.FFMPEGFilePath, text);
+					ffmpegCopyPath = Path.Combine(PubliConfig.TempDir, "concat" + new Random().NextDouble().ToString() + ".exe");
+					File.Copy(PubliConfig.FFMPEGFilePath, ffmpegCopyPath);
 					Thread.Sleep(1000);
-					process.StartInfo.FileName = text;
+					process.StartInfo.FileName = ffmpegCopyPath;
 					// "-vn" drops the video, and the audio is written as WAV.
 					process.StartInfo.Arguments = string.Format(" -i \"{0}\" -f wav -vn \"{1}\" -y", FilesPath, ToFilesPath);
 					process.StartInfo.ErrorDialog = false;
@@ -121,15 +119,15 @@ namespace Common
 					process.StartInfo.CreateNoWindow = false;
 					process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 					process.Start();
-					if (process.WaitForExit(num))
+					if (process.WaitForExit(timeout))
 					{
 						break;
 					}
-					num += 600;
-					Cffmpeg.CloseProcess(text.Replace(".exe", ""));
+					timeout += 600;
+					Cffmpeg.CloseProcess(ffmpegCopyPath.Replace(".exe", ""));
 					try
 					{
-						File.Delete(text);
+						File.Delete(ffmpegCopyPath);
 					}
 					catch
 					{
@@ -149,7 +147,7 @@ namespace Common
 				// As in Merge, the ffmpeg copy is removed whether or not the extraction succeeded.
 				try
 				{
-					File.Delete(text);
+					File.Delete(ffmpegCopyPath);
 				}
 				catch
 				{
