@@ -38,21 +38,21 @@ namespace Common
 			// The limit is in KB/s, made by dividing maxSpeed among the threads. For example
 			// maxSpeed 1000 with 4 threads in speed mode gives 1000*1024/5 = 204800. The same
 			// number is also passed as the connect and speed timeouts.
-			int num = 999999;
+			int limitRate;
 			if (PubliConfig.speedMode)
 			{
-				num = (int)((double)(PubliConfig.maxSpeed * 1024f) / (double)(PubliConfig.MaxDownThreadNum + 1));
+				limitRate = (int)((double)(PubliConfig.maxSpeed * 1024f) / (PubliConfig.MaxDownThreadNum + 1));
 			}
 			else
 			{
-				num = (int)((double)(PubliConfig.maxSpeed * 1024f) / (double)(PubliConfig.MaxDownThreadNum * PubliConfig.NowTask + 1));
+				limitRate = (int)((double)(PubliConfig.maxSpeed * 1024f) / (PubliConfig.MaxDownThreadNum * PubliConfig.NowTask + 1));
 			}
-			int num2 = 0;
+			int attempt = 0;
 			// The overall wait is DLength*30 seconds. DLength 2 gives 60000 ms.
-			int num3 = (int)PubliConfig.DLength * 30 * 1000;
-			LogMsg(string.Format("Start downloading, {0} seconds left to consider it a failure", num3 / 1000), _av, _p, _type);
+			int timeout = (int)PubliConfig.DLength * 30 * 1000;
+			LogMsg(string.Format("Start downloading, {0} seconds left to consider it a failure", timeout / 1000), _av, _p, _type);
 			// Allows up to 101 counted attempts, numbered 0 through 100.
-			while (num2 <= 100)
+			while (attempt <= 100)
 			{
 				try
 				{
@@ -66,15 +66,7 @@ namespace Common
 					}
 					Process process = new Process();
 					process.StartInfo.FileName = File.Exists(newCurlPath) ? newCurlPath : Curl.curlPath;
-					process.StartInfo.Arguments = string.Format(" --max-time 28800 --connect-timeout {0} --speed-time {0} --limit-rate {0}K --speed-limit 5 -e {1} -f --retry 5 -o \"{2}\" -r {3}-{4} --url {5}", new object[]
-					{
-						num,
-						referer,
-						FilePath,
-						Range[0],
-						Range[1],
-						QuoteArgument(Url)
-					});
+					process.StartInfo.Arguments = string.Format(" --max-time 28800 --connect-timeout {0} --speed-time {0} --limit-rate {0}K --speed-limit 5 -e {1} -f --retry 5 -o \"{2}\" -r {3}-{4} --url {5}", limitRate, referer, FilePath, Range[0], Range[1], QuoteArgument(Url));
 					process.StartInfo.CreateNoWindow = false;
 					process.StartInfo.UseShellExecute = true;
 					process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -82,10 +74,10 @@ namespace Common
 					LogMsg(string.Format("Command:curl.exe {0}", process.StartInfo.Arguments), _av, _p, _type);
 					// A timeout counts as one attempt, but the size check below still runs on
 					// whatever was written.
-					if (!process.WaitForExit(num3))
+					if (!process.WaitForExit(timeout))
 					{
-						LogMsg(string.Format("Attempt {0}: Chunk download timeout", num2 + 1), _av, _p, _type);
-						num2++;
+						LogMsg(string.Format("Attempt {0}: Chunk download timeout", attempt + 1), _av, _p, _type);
+						attempt++;
 					}
 					try
 					{
@@ -102,23 +94,23 @@ namespace Common
 					{
 						// Falls back to a direct HTTP range request before counting another
 						// attempt, also when curl left no file.
-						Curl.DownloadRange(Url, Range, FilePath, num3, _av, _p, _type);
+						Curl.DownloadRange(Url, Range, FilePath, timeout, _av, _p, _type);
 						fileInfo = new FileInfo(FilePath);
 						if (!fileInfo.Exists || fileInfo.Length - 1 != Range[1] - Range[0])
 						{
 							// After three failed attempts, and only with ForcedEnabled, a file in
 							// the same folder whose name starts with "_av_p_type" and whose length
 							// is end-start+1 replaces this chunk.
-							if (num2 >= 3 && PubliConfig.ForcedEnabled)
+							if (attempt >= 3 && PubliConfig.ForcedEnabled)
 							{
-								foreach (FileInfo fileInfo2 in new FileInfo(FilePath).Directory.GetFiles())
+								foreach (FileInfo sibling in new FileInfo(FilePath).Directory.GetFiles())
 								{
-									if (fileInfo2.Name.StartsWith(string.Format("{0}_{1}_{2}", _av, _p, _type)) && fileInfo2.Length - 1 == Range[1] - Range[0])
+									if (sibling.Name.StartsWith(string.Format("{0}_{1}_{2}", _av, _p, _type)) && sibling.Length - 1 == Range[1] - Range[0])
 									{
 										try
 										{
 											fileInfo.Delete();
-											fileInfo2.CopyTo(FilePath);
+											sibling.CopyTo(FilePath);
 										}
 										catch
 										{
@@ -127,8 +119,8 @@ namespace Common
 									}
 								}
 							}
-							LogMsg(string.Format("The second attempt {0}: chunk download is null, begin a new attempt ", num2 + 1), _av, _p, _type);
-							num2++;
+							LogMsg(string.Format("The second attempt {0}: chunk download is null, begin a new attempt ", attempt + 1), _av, _p, _type);
+							attempt++;
 						}
 						else
 						{
@@ -140,10 +132,10 @@ namespace Common
 						return true;
 					}
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					LogMsg(string.Format("The attempt was {0} : Error {1} ", ex2.ToString(), num2 + 1), _av, _p, _type);
-					num2++;
+					LogMsg(string.Format("The attempt was {0} : Error {1} ", ex.ToString(), attempt + 1), _av, _p, _type);
+					attempt++;
 				}
 			}
 			LogMsg(string.Format("The chunk download has been repeated over and over, and {0} failed ", FilePath), _av, _p, _type);
@@ -171,16 +163,16 @@ namespace Common
 				{
 					using (Stream responseStream = httpWebResponse.GetResponseStream())
 					{
-						int num = 1024;
-						byte[] array = new byte[num];
-						int num2 = responseStream.Read(array, 0, num);
+						int bufferSize = 1024;
+						byte[] buffer = new byte[bufferSize];
+						int bytesRead = responseStream.Read(buffer, 0, bufferSize);
 						// FileMode.Create truncates any partial data left by curl before writing.
 						using (FileStream fileStream = new FileStream(FilePath, FileMode.Create))
 						{
-							while (num2 > 0)
+							while (bytesRead > 0)
 							{
-								fileStream.Write(array, 0, num2);
-								num2 = responseStream.Read(array, 0, num);
+								fileStream.Write(buffer, 0, bytesRead);
+								bytesRead = responseStream.Read(buffer, 0, bufferSize);
 							}
 						}
 					}
