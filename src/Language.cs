@@ -81,15 +81,15 @@ namespace Common
 						{
 							// The lowercased file name without its extension becomes the language
 							// key. For example "English.json" replaces the "english" table.
-							string text = fileInfo.Name.Replace(fileInfo.Extension, "").ToLower();
-							string value = File.ReadAllText(fileInfo.FullName);
-							if (languages.ContainsKey(text))
+							string languageName = fileInfo.Name.Replace(fileInfo.Extension, "").ToLower();
+							string json = File.ReadAllText(fileInfo.FullName);
+							if (languages.ContainsKey(languageName))
 							{
-								languages[text] = JsonToDictionary.JSONToObject<Dictionary<string, string>>(value);
+								languages[languageName] = JsonToDictionary.JSONToObject<Dictionary<string, string>>(json);
 							}
 							else
 							{
-								languages.Add(text, JsonToDictionary.JSONToObject<Dictionary<string, string>>(value));
+								languages.Add(languageName, JsonToDictionary.JSONToObject<Dictionary<string, string>>(json));
 							}
 						}
 						catch
