@@ -1,7 +1,5 @@
 using System;
-using System.CodeDom.Compiler;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -18,7 +16,6 @@ namespace Common
 		private static string password;
 
 		// Common.Aes
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string Encrypt_AES(string input)
 		{
 			byte[] inputBytes = Encoding.UTF8.GetBytes(input);
@@ -42,7 +39,6 @@ namespace Common
 		}
 
 		// Common.Aes
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string Decrypt_AES(string input)
 		{
 			// Inputs of ten characters or fewer count as empty and return "" without decrypting.
@@ -69,7 +65,6 @@ namespace Common
 		}
 
 		// Common.Aes
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static Aes()
 		{
 			salt = "AES_SALT_PLACEHOLDER";

@@ -1,8 +1,6 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace Common
@@ -10,7 +8,6 @@ namespace Common
 	public static class Cffmpeg
 	{
 		// Common.Cffmpeg
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool Merge(string Files, string ToFilesPath, long FileLength)
 		{
 			// ffmpeg runs from a randomly named copy. This lets CloseProcess kill only this
@@ -93,7 +90,6 @@ namespace Common
 		}
 
 		// Common.Cffmpeg
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool GetAudio(string FilesPath, string ToFilesPath, long Mp4FileLength)
 		{
 			int timeout;
@@ -156,7 +152,6 @@ namespace Common
 		}
 
 		// Common.Cffmpeg
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool CloseProcess(string FileName)
 		{
 			try

@@ -1,11 +1,7 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace Common
 {
@@ -18,7 +14,6 @@ namespace Common
 		private static string curlPath;
 
 		// Common.Curl
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void DownFile(string Url, string FilePath, bool Gzip = false)
 		{
 			Process process = new Process();
@@ -30,7 +25,6 @@ namespace Common
 		}
 
 		// Common.Curl
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool DownFile(string Url, string FilePath, long[] Range, int _av, double _p, int _type, string newCurlPath = "")
 		{
 			string referer = "http://www.libvio.me/";
@@ -143,7 +137,6 @@ namespace Common
 		}
 
 		// Common.Curl
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void DownloadRange(string Url, long[] Range, string FilePath, int Timeout, int _av, double _p, int _type)
 		{
 			try
@@ -194,14 +187,12 @@ namespace Common
 		}
 
 		// Common.Curl
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void LogMsg(string Msg, int _av, double _p, int _type)
 		{
 			NewC.SetLog(_av, _p, _type, Msg);
 		}
 
 		// Common.Curl
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static Curl()
 		{
 			Curl.curlPath = PubliConfig.CurlPath;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.CodeDom.Compiler;
-using System.Runtime.CompilerServices;
 
 namespace Common
 {
@@ -14,7 +12,6 @@ namespace Common
 		public static string batchTitle;
 
 		// Common.Dump
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static Dump()
 		{
 			// Starts as an empty list and an empty title, never null.

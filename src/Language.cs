@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.CodeDom.Compiler;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace Common
@@ -20,7 +17,6 @@ namespace Common
 		private static bool needLoad;
 
 		// Common.Language
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string getMsg(string Key)
 		{
 			string result;
@@ -56,7 +52,6 @@ namespace Common
 		}
 
 		// Common.Language
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void LoadLanguageFiles()
 		{
 			// The flag is cleared before loading, so a load that throws is not retried on later
@@ -101,7 +96,6 @@ namespace Common
 		}
 
 		// Common.Language
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static Language()
 		{
 			defaultMessages = new Dictionary<string, string>
